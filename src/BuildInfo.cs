@@ -1,4 +1,7 @@
 using System;
+using MelonLoader;
+
+[assembly: MelonInfo(typeof(PhoneStuff.EmbeddedStuff), PhoneStuff.BuildInfo.Name, PhoneStuff.BuildInfo.Version, PhoneStuff.BuildInfo.Author, PhoneStuff.BuildInfo.DownloadLink)]
 
 namespace PhoneStuff
 {

@@ -1,7 +1,6 @@
 using HarmonyLib;
 using MelonLoader;
 using ModThatIsNotMod;
-using ModThatIsNotMod.BoneMenu;
 using ModThatIsNotMod.MonoBehaviours;
 using System;
 using System.Collections;
