@@ -161,10 +161,11 @@ namespace PhoneHost
             };
             foreach (var body in bodies)
             {
-                var brain = body.GetComponent<Rigidbody>().GetComponentInParent<AIBrain>();
-                var taken = body.GetComponent<Rigidbody>().GetComponentInParent<AttackReceiver>();
+                var rigidbody = body.GetComponent<Rigidbody>();
+                var brain = rigidbody.GetComponentInParent<AIBrain>();
+                var taken = rigidbody.GetComponentInParent<AttackReceiver>();
                 lines.Add($"  {body.name}: " + (brain == null ? "" : $"health {brain.health:F2}, muscle hits {brain.behaviour.muscleHits.Count}, ")
-                    + (taken == null ? "" : $"damage taken {taken.damageTaken:F2}, ") + $"speed {body.GetComponent<Rigidbody>().velocity.magnitude:F2}");
+                    + (taken == null ? "" : $"damage taken {taken.damageTaken:F2}, ") + $"speed {rigidbody.velocity.magnitude:F2}");
             }
             return string.Join(Environment.NewLine, lines);
         }

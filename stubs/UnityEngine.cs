@@ -15,7 +15,7 @@ using UnityEngine.Video;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, DontUnloadUnusedAsset = 32 }
+    public enum HideFlags { DontUnloadUnusedAsset = 32 }
     public enum TextureFormat { RGB24 = 3 }
     public enum ForceMode { Force = 0 }
 
