@@ -170,7 +170,7 @@ namespace PhoneHost
             return string.Join(Environment.NewLine, lines);
         }
 
-        private static string Size(string file)
+        public static string Size(string file)
         {
             using (var image = System.Drawing.Image.FromFile(file))
                 return $"{image.Width}x{image.Height}";

@@ -1,5 +1,4 @@
 using System;
-using System.Drawing;
 using System.IO;
 using System.Text;
 using MelonLoader;
@@ -57,12 +56,6 @@ namespace PhoneStuff.Tests
                 w.Write(size);
                 w.Write(new byte[size]);
             }
-        }
-
-        protected static Size PixelSize(string file)
-        {
-            using (var image = Image.FromFile(file))
-                return image.Size;
         }
     }
 }

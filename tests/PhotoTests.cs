@@ -25,7 +25,7 @@ namespace PhoneStuff.Tests
             Engine.RunFrames(0.2f);
 
             Assert.Equal(older, phone.imgs[1]);
-            Assert.Equal(new Size(9, 16), PixelSize(phone.imgs[0]));
+            Assert.Equal("9x16", Program.Size(phone.imgs[0]));
             Assert.Same(phone.imgs, EmbeddedStuff.imgs);
         }
 
