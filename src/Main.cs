@@ -33,6 +33,7 @@ namespace PhoneStuff
         public static AudioClip[] ExplosionSounds;
 
         private MeshRenderer plane = null;
+        private Texture2D shown = null;
         public int currentImage = 0;
         private string[] music = null;
         private AudioClip song = null;
@@ -168,8 +169,8 @@ namespace PhoneStuff
             int resWidth = MelonPreferences.GetEntryValue<int>("Resolution", "Width");
             // Ratio between the configured aspect and the camera's aspect. The texture is sized so
             // the camera view fits the configured height. Example: 1440x2560 is 0.5625; with a
-            // camera aspect of 0.5625 the fix is about 0.316 and the width is about 4551.
-            var fix = ((float)resWidth / (float)resHeight) * camera.aspect;
+            // camera aspect of 0.5625 the fix is 1 and the width is 1440.
+            var fix = ((float)resWidth / (float)resHeight) / camera.aspect;
             var rt = new RenderTexture((int)(resWidth / fix), resHeight, 24);
             camera.targetTexture = rt;
 
@@ -185,10 +186,11 @@ namespace PhoneStuff
             RenderTexture.active = ogActive;
             UnityEngine.Object.Destroy(rt);
             var bytes = screenShot.EncodeToPNG();
+            UnityEngine.Object.Destroy(screenShot);
             // Writes the local list back to the static field. It is the same list instance unless
             // LoadImages has replaced it since.
             typeof(EmbeddedStuff).GetField("imgs", AccessTools.all).SetValue(null, imgs);
-            var time = DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss");
+            var time = DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss-fff");
             var path = MelonLoader.MelonUtils.UserDataDirectory;
             var phoneDir = Path.Combine(path, "B-Phone");
             var imagesDir = Path.Combine(phoneDir, "Images");
@@ -251,11 +253,13 @@ namespace PhoneStuff
                 currentImage = 0;
                 return;
             }
-            // The 2x2 size is a placeholder; LoadImage resizes the texture to fit the file.
-            // Earlier textures are not destroyed here.
+            // The 2x2 size is a placeholder; LoadImage resizes the texture to fit the file. The
+            // texture it replaces on the screen is destroyed if this phone loaded it.
             var tex = new Texture2D(2, 2, TextureFormat.RGB24, false);
             tex.LoadImage(File.ReadAllBytes(imgs[currentImage]));
-            plane.material.mainTexture = tex;
+            if (shown != null)
+                UnityEngine.Object.Destroy(shown);
+            plane.material.mainTexture = shown = tex;
 
         }
 
@@ -266,7 +270,9 @@ namespace PhoneStuff
                 return;
             var tex = new Texture2D(2, 2, TextureFormat.RGB24, false);
             tex.LoadImage(File.ReadAllBytes(imgs[currentImage]));
-            plane.material.mainTexture = tex;
+            if (shown != null)
+                UnityEngine.Object.Destroy(shown);
+            plane.material.mainTexture = shown = tex;
         }
 
         /// <summary>
@@ -284,7 +290,9 @@ namespace PhoneStuff
             }
             var tex = new Texture2D(2, 2, TextureFormat.RGB24, false);
             tex.LoadImage(File.ReadAllBytes(imgs[currentImage]));
-            plane.material.mainTexture = tex;
+            if (shown != null)
+                UnityEngine.Object.Destroy(shown);
+            plane.material.mainTexture = shown = tex;
         }
 
         public void ShuffleMusic()
@@ -493,9 +501,9 @@ namespace PhoneStuff
                 yield break;
             }
 
-            // Loading runs off the main thread so a large file does not stall frames. The
-            // coroutine polls the song field for the result.
-            var thread = new System.Threading.Thread(() =>
+            // Picking with Unity's Random and creating the clip are main-thread only, so the load
+            // runs here in the coroutine and not on a thread.
+            Action load = () =>
             {
                 string chosen = music[UnityEngine.Random.Range(0, music.Length)];
                 // With two or more files, the last song is never repeated back to back.
@@ -505,18 +513,21 @@ namespace PhoneStuff
 
                 this.song = song;
                 curSong = chosen;
-            });
+            };
 
-            thread.Start();
+            load();
 
-            // If loading fails or returns null, this waits forever and loading stays true, so
-            // further shuffles are ignored.
-            while (song == null)
-                yield return null;
+            // A file that cannot be loaded gives no clip; loading is cleared so a later shuffle
+            // can still play.
+            if (song == null)
+            {
+                loading = false;
+                yield break;
+            }
 
             audioSource.clip = song;
             audioSource.Play();
-            // Cleared so the next load's poll waits for a fresh clip.
+            // Cleared so the next load's check sees only a fresh clip.
             song = null;
             loading = false;
 
@@ -621,9 +632,9 @@ namespace PhoneStuff
                 return;
             loading = true;
             var p2 = Path.Combine(MelonUtils.UserDataDirectory, "B-Phone", "Images");
-            // Sorted oldest first by last write time, while new photos are inserted at the front,
-            // so ordering differs after a reload. The list is replaced, not updated in place.
-            imgs = (from i in new DirectoryInfo(p2).GetFiles() orderby i.LastWriteTime select i.FullName).ToList();
+            // Sorted newest first by last write time, as new photos are inserted at the front. The
+            // list is replaced, not updated in place.
+            imgs = (from i in new DirectoryInfo(p2).GetFiles() orderby i.LastWriteTime descending select i.FullName).ToList();
             loading = false;
         }
 

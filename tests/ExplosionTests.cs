@@ -25,6 +25,7 @@ namespace PhoneStuff.Tests
                 boom = Engine.scene.FirstOrDefault(o => o.name == "ExplosionPrefab" && o.active);
             }
             Assert.Equal(4, boom.transform.localScale.x);
+            Engine.RunFrames(0.05f);
             Assert.True(boom.GetComponent<Light>().intensity > 0);
 
             Engine.RunFrames(5.5f);

@@ -27,6 +27,22 @@ namespace PhoneStuff.Tests
         }
 
         [Fact]
+        public void ShuffleMusic_still_plays_after_a_file_that_cannot_be_loaded()
+        {
+            File.WriteAllText(Path.Combine(Folder("Music"), "broken.mp3"), "not a wav");
+            var phone = Start();
+            var source = phone.transform.Find("Shuffle(Audio)").GetComponent<AudioSource>();
+            phone.ShuffleMusic();
+            Engine.RunFrames(0.2f);
+            Assert.False(source.isPlaying);
+
+            Wav(Path.Combine(Folder("Music"), "song.wav"), 3);
+            phone.ShuffleMusic();
+            Engine.RunFrames(0.2f);
+            Assert.Equal("song", source.clip.name);
+        }
+
+        [Fact]
         public void ShuffleVideo_plays_a_video_and_another_at_its_end()
         {
             foreach (var name in new[] { "a.mp4", "b.mp4", "c.mp4" })

@@ -18,7 +18,7 @@ namespace PhoneStuff.Tests
         }
 
         [Fact]
-        public void Load_makes_the_folders_lists_the_gallery_oldest_first_loads_the_explosion_and_writes_the_resolution()
+        public void Load_makes_the_folders_lists_the_gallery_newest_first_loads_the_explosion_and_writes_the_resolution()
         {
             var images = Folder("Images");
             File.WriteAllBytes(Path.Combine(images, "new.png"), new byte[0]);
@@ -28,7 +28,7 @@ namespace PhoneStuff.Tests
             Program.Load();
 
             Assert.True(Directory.Exists(Path.Combine(phoneDir, "Music")) && Directory.Exists(Path.Combine(phoneDir, "Videos")));
-            Assert.Equal(new[] { "old.png", "new.png" }, EmbeddedStuff.imgs.Select(Path.GetFileName));
+            Assert.Equal(new[] { "new.png", "old.png" }, EmbeddedStuff.imgs.Select(Path.GetFileName));
             Assert.NotNull(EmbeddedStuff.ExplosionPrefab.GetComponent<ParticleSystem>());
             Assert.Equal(3, EmbeddedStuff.ExplosionSounds.Count(s => s != null));
             Assert.Equal(new[] { "[Resolution]", "Width = 1440", "Height = 2560" }, File.ReadAllLines(Path.Combine(phoneDir, "PhotoResolution.cfg")));
