@@ -503,19 +503,12 @@ namespace PhoneStuff
 
             // Picking with Unity's Random and creating the clip are main-thread only, so the load
             // runs here in the coroutine and not on a thread.
-            Action load = () =>
-            {
-                string chosen = music[UnityEngine.Random.Range(0, music.Length)];
-                // With two or more files, the last song is never repeated back to back.
-                while (music.Length > 1 && chosen == curSong) // prevent playing the song that was playing before
-                    chosen = music[UnityEngine.Random.Range(0, music.Length)];
-                var song = AudioImportLib.API.LoadAudioClip(chosen, false);
-
-                this.song = song;
-                curSong = chosen;
-            };
-
-            load();
+            string chosen = music[UnityEngine.Random.Range(0, music.Length)];
+            // With two or more files, the last song is never repeated back to back.
+            while (music.Length > 1 && chosen == curSong) // prevent playing the song that was playing before
+                chosen = music[UnityEngine.Random.Range(0, music.Length)];
+            song = AudioImportLib.API.LoadAudioClip(chosen, false);
+            curSong = chosen;
 
             // A file that cannot be loaded gives no clip; loading is cleared so a later shuffle
             // can still play.
