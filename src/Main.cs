@@ -520,7 +520,7 @@ namespace PhoneStuff
 
             audioSource.clip = song;
             audioSource.Play();
-            // Cleared so the next load's check sees only a fresh clip.
+            // The audio source holds the clip now; the field is set again by the next load.
             song = null;
             loading = false;
 
