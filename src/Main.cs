@@ -82,10 +82,10 @@ namespace PhoneStuff
             var videoAudio = videoPlayer.gameObject.GetComponent<AudioSource>();
             videoAudio.outputAudioMixerGroup = ModThatIsNotMod.Audio.sfxMixer;
             // When a video reaches its end, a different one is picked, so playback keeps going.
-            videoPlayer.loopPointReached += new Action<VideoPlayer>(WhatTheFuck);
+            videoPlayer.loopPointReached += new Action<VideoPlayer>(OnVideoEnded);
         }
 
-        public void WhatTheFuck(VideoPlayer v)
+        public void OnVideoEnded(VideoPlayer v)
         {
             ShuffleVideo();
         }
