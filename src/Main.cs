@@ -131,7 +131,6 @@ namespace PhoneStuff
             // frameCount is only valid once the player is prepared.
             while (!videoPlayer.isPrepared)
                 yield return null;
-            var url = videoPlayer.url;
             var count = videoPlayer.frameCount;
             while (videoPlayer.isPlaying)
                 yield return null;
@@ -170,7 +169,7 @@ namespace PhoneStuff
             // Ratio between the configured aspect and the camera's aspect. The texture is sized so
             // the camera view fits the configured height. Example: 1440x2560 is 0.5625; with a
             // camera aspect of 0.5625 the fix is 1 and the width is 1440.
-            var fix = ((float)resWidth / (float)resHeight) / camera.aspect;
+            var fix = ((float)resWidth / resHeight) / camera.aspect;
             var rt = new RenderTexture((int)(resWidth / fix), resHeight, 24);
             camera.targetTexture = rt;
 
@@ -194,7 +193,7 @@ namespace PhoneStuff
             var path = MelonLoader.MelonUtils.UserDataDirectory;
             var phoneDir = Path.Combine(path, "B-Phone");
             var imagesDir = Path.Combine(phoneDir, "Images");
-            var fileName = Path.Combine(imagesDir, $"{time}") + ".png";
+            var fileName = Path.Combine(imagesDir, time) + ".png";
             File.WriteAllBytes(fileName, bytes);
             // Newest photo goes first, so the gallery's index 0 is the latest shot.
             if (imgs.Count != 0)
@@ -208,7 +207,7 @@ namespace PhoneStuff
             var tilt = this.gameObject.transform.rotation.eulerAngles.x;
             if (tilt >= 210 && tilt <= 300)
                 flip = System.Drawing.RotateFlipType.Rotate90FlipNone;
-            if (tilt >= 030 && tilt <= 120)
+            if (tilt >= 30 && tilt <= 120)
                 flip = System.Drawing.RotateFlipType.Rotate270FlipNone;
 
             // The front camera faces the other way, so its rotation direction is swapped.
@@ -360,8 +359,8 @@ namespace PhoneStuff
                     var rb = col.attachedRigidbody;
                     // Force grows with mass, which is clamped to 0 to 500. Example: mass 10 gives
                     // (12.5 + 4) * 2.5 = 41.25; mass 500 or more gives 1572.5.
-                    var force = (((1.25f * Mathf.Clamp(rb.mass, 0, 500)) + 4)) * 2.5f;
-                    rb.AddExplosionForce((float)force, pos, 3.5f, 0, ForceMode.Force);
+                    var force = (1.25f * Mathf.Clamp(rb.mass, 0, 500) + 4) * 2.5f;
+                    rb.AddExplosionForce(force, pos, 3.5f, 0, ForceMode.Force);
 
                     // Bodies on layer 13 are pushed but never damaged.
                     if (rb.gameObject.layer == 13)
