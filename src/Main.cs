@@ -190,8 +190,8 @@ namespace PhoneStuff
             // LoadImages has replaced it since.
             typeof(EmbeddedStuff).GetField("imgs", AccessTools.all).SetValue(null, imgs);
             var time = DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss-fff");
-            var path = MelonLoader.MelonUtils.UserDataDirectory;
-            var phoneDir = Path.Combine(path, "B-Phone");
+            var dataDir = MelonLoader.MelonUtils.UserDataDirectory;
+            var phoneDir = Path.Combine(dataDir, "B-Phone");
             var imagesDir = Path.Combine(phoneDir, "Images");
             var fileName = Path.Combine(imagesDir, time) + ".png";
             File.WriteAllBytes(fileName, bytes);
@@ -226,14 +226,14 @@ namespace PhoneStuff
             // fix image rotation
             if (flip != System.Drawing.RotateFlipType.RotateNoneFlipNone)
             {
-                Bitmap bitmap1;
+                Bitmap bitmap;
                 // A copy is made inside using so the file lock is released before Save overwrites
                 // the same path.
                 using (var original = Image.FromFile(fileName))
-                    bitmap1 = new Bitmap(original);
-                bitmap1.RotateFlip(flip);
-                bitmap1.Save(fileName, System.Drawing.Imaging.ImageFormat.Png);
-                bitmap1.Dispose();
+                    bitmap = new Bitmap(original);
+                bitmap.RotateFlip(flip);
+                bitmap.Save(fileName, System.Drawing.Imaging.ImageFormat.Png);
+                bitmap.Dispose();
             }
 
         }
@@ -489,8 +489,8 @@ namespace PhoneStuff
 
             if (audioSource.isPlaying)
                 audioSource.Stop();
-            var path = MelonLoader.MelonUtils.UserDataDirectory;
-            var phoneDir = Path.Combine(path, "B-Phone");
+            var dataDir = MelonLoader.MelonUtils.UserDataDirectory;
+            var phoneDir = Path.Combine(dataDir, "B-Phone");
             var musicDir = Path.Combine(phoneDir, "Music");
             music = Directory.GetFiles(musicDir);
 
@@ -558,19 +558,19 @@ namespace PhoneStuff
 
         public override void OnAssemblyLoaded()
         {
-            var p = Path.Combine(MelonUtils.UserDataDirectory, "B-Phone");
-            Directory.CreateDirectory(p);
+            var phoneDir = Path.Combine(MelonUtils.UserDataDirectory, "B-Phone");
+            Directory.CreateDirectory(phoneDir);
 
-            var p2 = Path.Combine(p, "Music");
-            Directory.CreateDirectory(p2);
-            music = Directory.GetFiles(p2);
+            var dir = Path.Combine(phoneDir, "Music");
+            Directory.CreateDirectory(dir);
+            music = Directory.GetFiles(dir);
 
-            p2 = Path.Combine(p, "Videos");
-            Directory.CreateDirectory(p2);
-            videos = Directory.GetFiles(p2);
+            dir = Path.Combine(phoneDir, "Videos");
+            Directory.CreateDirectory(dir);
+            videos = Directory.GetFiles(dir);
 
-            p2 = Path.Combine(p, "Images");
-            Directory.CreateDirectory(p2);
+            dir = Path.Combine(phoneDir, "Images");
+            Directory.CreateDirectory(dir);
             LoadImages();
 
             MemoryStream stream;
@@ -623,10 +623,10 @@ namespace PhoneStuff
             if (loading)
                 return;
             loading = true;
-            var p2 = Path.Combine(MelonUtils.UserDataDirectory, "B-Phone", "Images");
+            var imagesDir = Path.Combine(MelonUtils.UserDataDirectory, "B-Phone", "Images");
             // Sorted newest first by last write time, as new photos are inserted at the front. The
             // list is replaced, not updated in place.
-            imgs = (from i in new DirectoryInfo(p2).GetFiles() orderby i.LastWriteTime descending select i.FullName).ToList();
+            imgs = (from i in new DirectoryInfo(imagesDir).GetFiles() orderby i.LastWriteTime descending select i.FullName).ToList();
             loading = false;
         }
 
@@ -636,13 +636,13 @@ namespace PhoneStuff
         public override void OnSceneWasInitialized(int buildIndex, string sceneName)
         {
             LoadImages();
-            var p = Path.Combine(MelonUtils.UserDataDirectory, "B-Phone");
+            var phoneDir = Path.Combine(MelonUtils.UserDataDirectory, "B-Phone");
 
-            var p2 = Path.Combine(p, "Music");
-            music = Directory.GetFiles(p2);
+            var dir = Path.Combine(phoneDir, "Music");
+            music = Directory.GetFiles(dir);
 
-            p2 = Path.Combine(p, "Videos");
-            videos = Directory.GetFiles(p2);
+            dir = Path.Combine(phoneDir, "Videos");
+            videos = Directory.GetFiles(dir);
         }
     }
 }
