@@ -36,7 +36,6 @@ namespace PhoneStuff
         private Texture2D shown = null;
         public int currentImage = 0;
         private string[] music = null;
-        private AudioClip song = null;
 
         private string curSong = "";
         private bool loading = false;
@@ -506,7 +505,7 @@ namespace PhoneStuff
             // With two or more files, the last song is never repeated back to back.
             while (music.Length > 1 && chosen == curSong) // prevent playing the song that was playing before
                 chosen = music[UnityEngine.Random.Range(0, music.Length)];
-            song = AudioImportLib.API.LoadAudioClip(chosen, false);
+            var song = AudioImportLib.API.LoadAudioClip(chosen, false);
             curSong = chosen;
 
             // A file that cannot be loaded gives no clip; loading is cleared so a later shuffle
@@ -519,8 +518,6 @@ namespace PhoneStuff
 
             audioSource.clip = song;
             audioSource.Play();
-            // The audio source holds the clip now; the field is set again by the next load.
-            song = null;
             loading = false;
 
             aQueue = MelonCoroutines.Start(AudioQueue());
